@@ -38,6 +38,9 @@ public static class L {
             File.WriteAllText(Choice, Korean ? "ko" : "en");
             Retranslate(form.Controls);
             onChange();
+            // Not every control repaints itself when its text changes (a grid's column headers
+            // under Mono do not), so the whole window is repainted.
+            form.Invalidate(true);
         };
         form.Controls.Add(new StableLabel { Text = "언어 / Language", Width = 120 });
         form.Controls.Add(box);
