@@ -24,7 +24,7 @@ public class LanguageTests {
         var texts = new[] { "001_DalvoLor", "002_DalvoLor" }.SelectMany(part => Directory.GetFiles(Path.Combine(root, part, "src"), "*.cs", SearchOption.AllDirectories))
             .SelectMany(file => Regex.Matches(File.ReadAllText(file), "L\\.T\\(\"((?:[^\"\\\\]|\\\\.)*)\"\\)").Cast<Match>()).Select(m => Regex.Unescape(m.Groups[1].Value)).Distinct().ToList();
         Assert.True(texts.Count > 120);
-        Assert.Empty(texts.Where(text => L.T(text) == text));
+        Assert.DoesNotContain(texts, text => L.T(text) == text);
         Stand.Reset();
     }
 
