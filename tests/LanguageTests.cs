@@ -21,7 +21,7 @@ public class LanguageTests {
         File.WriteAllText(Path.Combine(Online.DataDir, "language.txt"), "en");
         L.Reload();
         string root = Path.GetDirectoryName(Path.GetDirectoryName(here));
-        var texts = new[] { "001_DalvoLor", "002_DalvoLor" }.SelectMany(part => Directory.GetFiles(Path.Combine(root, part, "src"), "*.cs", SearchOption.AllDirectories))
+        var texts = new[] { "Manager", "DalvoLor" }.SelectMany(part => Directory.GetFiles(Path.Combine(root, part, "src"), "*.cs", SearchOption.AllDirectories))
             .SelectMany(file => Regex.Matches(File.ReadAllText(file), "L\\.T\\(\"((?:[^\"\\\\]|\\\\.)*)\"\\)").Cast<Match>()).Select(m => Regex.Unescape(m.Groups[1].Value)).Distinct().ToList();
         Assert.True(texts.Count > 120);
         Assert.DoesNotContain(texts, text => L.T(text) == text);
