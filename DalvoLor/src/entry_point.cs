@@ -29,15 +29,15 @@ public class EntryPoint
         {
             L.Reload();
             if (!Activation.Ensure()) return;
-            List<AudioEvent> a = new List<AudioEvent>();
+            List<AudioEvent> selected = new List<AudioEvent>();
             foreach (Track track in vegas.Project.Tracks)
                 foreach (TrackEvent ev in track.Events)
-                    if (ev.Selected && ev is AudioEvent) a.Add((AudioEvent)ev);
+                    if (ev.Selected && ev is AudioEvent) selected.Add((AudioEvent)ev);
             // Selection order from the track/event loops fixes each event's index; the same index
             // is used for the dialog rows, EventLabel and Channel.
-            Require(a.Count >= 2, L.T("카메라들의 오디오를 각각 하나씩, 2개 이상 선택하세요. 영상이 함께 선택돼도 괜찮습니다."));
+            Require(selected.Count >= 2, L.T("카메라들의 오디오를 각각 하나씩, 2개 이상 선택하세요. 영상이 함께 선택돼도 괜찮습니다."));
 
-            SyncOptions options = new SyncOptions(a);
+            SyncOptions options = new SyncOptions(selected);
             try
             {
                 if (options.ShowDialog() != DialogResult.OK) return;
@@ -45,7 +45,7 @@ public class EntryPoint
                 // either point returns before any event is moved.
                 if (!Activation.Ensure()) return;
                 int reference = options.ReferenceIndex;
-                AudioEvent referenceEvent = a[reference];
+                AudioEvent referenceEvent = selected[reference];
                 double referenceStart = Seconds(referenceEvent.Start);
                 double fps = vegas.Project.Video.FrameRate;
                 Require(fps > 0 && fps <= 240, L.T("지원 범위 밖의 프로젝트 프레임레이트입니다."));
@@ -55,10 +55,10 @@ public class EntryPoint
                 // from one group are rejected instead of being moved twice.
                 List<TrackEvent> seenEvents = new List<TrackEvent>();
 
-                for (int i = 0; i < a.Count; i++)
+                for (int i = 0; i < selected.Count; i++)
                 {
                     if (i == reference) continue;
-                    AudioEvent audio = a[i];
+                    AudioEvent audio = selected[i];
                     SyncCamera camera = new SyncCamera();
                     camera.Audio = audio;
                     camera.Name = options.EventLabel(i);
@@ -73,9 +73,8 @@ public class EntryPoint
                         else group.Add(audio);
                         Require(SyncGroupPolicy.Accepts(group.FindAll(ev => ev is AudioEvent).Count, group.FindAll(ev => ev is VideoEvent).Count, group.Count), L.T("오디오는 단독 이벤트이거나 영상 1개와 묶인 그룹이어야 합니다. 여러 오디오가 묶여 있다면 먼저 그룹을 해제하세요."));
                         VideoEvent video = null;
-                        foreach (TrackEvent e in group)
+                        foreach (TrackEvent ev in group)
                         {
-                            TrackEvent ev = e;
                             // A camera may not be the reference itself or share the reference's
                             // group, because moving it would move the fixed reference too.
                             Require(ev != referenceEvent && (!referenceEvent.IsGrouped || ev.Group != referenceEvent.Group), L.T("기준과 같은 그룹입니다. 카메라별로 그룹을 나누세요."));
@@ -147,10 +146,10 @@ public class EntryPoint
                     Require(maxAbsoluteErrorFrames <= 1, camera.Name + L.T("\n반올림 후 예상 오차가 1프레임을 넘습니다. 전체 이동을 중단합니다."));
                     // Example: audio at 5.0 s with target 7.5 s gives a delta of 2.5 s, so a
                     // grouped video at 4.9 s is planned at 7.4 s.
-                    Timecode delta2 = Timecode.FromSeconds(delta);
+                    Timecode shift = Timecode.FromSeconds(delta);
                     for (int j = 0; j < camera.Events.Count; j++)
                     {
-                        Timecode shifted = camera.Old[j] + delta2;
+                        Timecode shifted = camera.Old[j] + shift;
                         // Any event that would land before 0 s aborts the whole batch, not just
                         // this camera.
                         Require(Seconds(shifted) >= 0, camera.Name + L.T("\n이동하면 0초 이전으로 갑니다. 모든 캠을 함께 오른쪽으로 옮긴 뒤 다시 실행하세요. 전체 이동을 중단합니다."));
@@ -311,7 +310,7 @@ public class SyncOptions : Form
         // Re-labels the role column on every reference change; setting SelectedIndex to -1 forces
         // the user to choose explicitly.
         reference.SelectedIndexChanged += delegate { for (int i = 0; i < grid.Rows.Count; i++) grid.Rows[i].Cells[0].Value = (i == ReferenceIndex ? L.T("★ 기준 (고정)") : L.T("이동할 캠")); }; reference.SelectedIndex = -1;
-        Label cutHelp = new StableLabel(); cutHelp.SetBounds(15, 393, 830, 25); cutHelp.Text = L.T("채널은 보통 1 그대로 사용하세요. 소리가 오른쪽에만 녹음된 캠은 2로 바꾸세요."); Controls.Add(cutHelp);
+        Label channelHelp = new StableLabel(); channelHelp.SetBounds(15, 393, 830, 25); channelHelp.Text = L.T("채널은 보통 1 그대로 사용하세요. 소리가 오른쪽에만 녹음된 캠은 2로 바꾸세요."); Controls.Add(channelHelp);
         Label durationLabel = new StableLabel(); durationLabel.SetBounds(15, 432, 170, 25); durationLabel.Text = L.T("처음 비교할 길이 (초)"); Controls.Add(durationLabel);
         duration = new NumericUpDown(); duration.SetBounds(190, 430, 90, 25); duration.Minimum = 1; duration.Maximum = 600; duration.Value = 180; Controls.Add(duration);
         Label lagLabel = new StableLabel(); lagLabel.SetBounds(320, 432, 190, 25); lagLabel.Text = L.T("시작 차이 탐색 범위 (±초)"); Controls.Add(lagLabel);
@@ -340,7 +339,7 @@ public class SyncOptions : Form
             else control.Top += 70;
         }
         intro.SetBounds(30, 112, 880, 58); reference.SetBounds(30, 176, 880, 30); grid.SetBounds(30, 222, 880, 280);
-        cutHelp.SetBounds(30, 516, 880, 30); durationLabel.SetBounds(30, 562, 250, 25); duration.SetBounds(285, 558, 100, 30); lagLabel.SetBounds(435, 562, 310, 25); lag.SetBounds(750, 558, 100, 30); ok.SetBounds(540, 632, 210, 42); cancel.SetBounds(770, 632, 140, 42); ok.BackColor = Color.FromArgb(54, 125, 221);
+        channelHelp.SetBounds(30, 516, 880, 30); durationLabel.SetBounds(30, 562, 250, 25); duration.SetBounds(285, 558, 100, 30); lagLabel.SetBounds(435, 562, 310, 25); lag.SetBounds(750, 558, 100, 30); ok.SetBounds(540, 632, 210, 42); cancel.SetBounds(770, 632, 140, 42); ok.BackColor = Color.FromArgb(54, 125, 221);
         SyncTheme.Header(this, "DalvoLor MultiSync", "MULTICAMERA AUDIO SYNC  /  1.6.8");
     }
 }
