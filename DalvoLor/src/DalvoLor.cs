@@ -114,9 +114,9 @@ public static class SyncEngine {
             Status(worker,L.T("기준 오디오 추출 중…"));
             // When the whole clip was decoded, fullA uses the decoded length. For example, Length
             // 10 with duration 60 decodes 10 s, and 19990 samples give 9.995.
-            double duration0=Math.Min(duration,a.Length);double[] sa=Decode(a,0,duration0,dir,worker); double fullA=duration0>=a.Length-.001? Math.Min(a.Length,sa.Length/(double)Rate):a.Length;
+            double durationA=Math.Min(duration,a.Length);double[] sa=Decode(a,0,durationA,dir,worker); double fullA=durationA>=a.Length-.001? Math.Min(a.Length,sa.Length/(double)Rate):a.Length;
             Status(worker,L.T("현재 캠 오디오 추출 중…"));
-            double duration1=Math.Min(duration,b.Length);double[] sb=Decode(b,0,duration1,dir,worker); double fullB=duration1>=b.Length-.001? Math.Min(b.Length,sb.Length/(double)Rate):b.Length;
+            double durationB=Math.Min(duration,b.Length);double[] sb=Decode(b,0,durationB,dir,worker); double fullB=durationB>=b.Length-.001? Math.Min(b.Length,sb.Length/(double)Rate):b.Length;
             Status(worker,L.T("파형 상호상관 계산 중…"));
             // maxLag is converted to samples, so 10 s becomes 20000.
             Correlation r=SyncMath.Find(sa,sb,(int)(maxLag*Rate),MinimumOverlap(sa.Length,sb.Length),worker);
@@ -130,26 +130,26 @@ public static class SyncEngine {
             // fullB 20, aStart is 0, aEnd is min(30,18) = 18 and the common length is 18.
             double lag=r.Lag/(double)Rate; double aStart=Math.Max(0,-lag); double aEnd=Math.Min(fullA,fullB-lag),commonLength=aEnd-aStart;
             EntryPoint.Require(commonLength>=.5,L.T("공통 소리가 너무 짧습니다. 최소 0.5초의 겹치는 소리가 필요합니다."));
-            // requested is both the edge margin and the search radius of each check. A common
-            // length of 18 gives 0.3 and 6, while a common length of 1 gives 0.1 and 0.8.
-            double requested=Math.Min(.3,commonLength*.1);double checkLength=Math.Min(6,commonLength-requested*2); var checkLags=new double[3];
+            // margin is both the distance kept from each edge and the search radius of each check. A
+            // common length of 18 gives 0.3 and 6, while a common length of 1 gives 0.1 and 0.8.
+            double margin=Math.Min(.3,commonLength*.1);double checkLength=Math.Min(6,commonLength-margin*2); var checkLags=new double[3];
             for(int i=0;i<checkLags.Length;i++){
                 Status(worker,L.T("전체 공통 구간의 ")+(i==0?L.T("앞"):i==1?L.T("중간"):L.T("뒤"))+L.T(" 싱크 검증 중…"));
-                // Windows are spread evenly from aStart+requested to aEnd−requested. For common 18
+                // Windows are spread evenly from aStart+margin to aEnd−margin. For common 18
                 // the slack is 18−0.6−6 = 11.4, so the positions are 0.3, 6.0 and 11.7.
-                double position=aStart+requested+Math.Max(0,commonLength-2*requested-checkLength)*i/2;
-                // The other window starts requested earlier and is 2×requested longer, so the
-                // chunk can shift by up to ±requested inside it.
-                double[] chunk=Decode(a,position,checkLength,dir,worker); double bPosition=Math.Max(0,position+lag-requested);
-                double[] other=Decode(b,bPosition,checkLength+2*requested,dir,worker);
-                var check=SyncMath.Find(chunk,other,(int)Math.Ceiling(2*requested*Rate),(int)(checkLength*.8*Rate),worker);
+                double position=aStart+margin+Math.Max(0,commonLength-2*margin-checkLength)*i/2;
+                // The other window starts margin earlier and is 2×margin longer, so the chunk can
+                // shift by up to ±margin inside it.
+                double[] chunk=Decode(a,position,checkLength,dir,worker); double bPosition=Math.Max(0,position+lag-margin);
+                double[] other=Decode(b,bPosition,checkLength+2*margin,dir,worker);
+                var check=SyncMath.Find(chunk,other,(int)Math.Ceiling(2*margin*Rate),(int)(checkLength*.8*Rate),worker);
                 // Shorter common regions must reach a stronger check score.
                 double checkMinScore=commonLength<5?.3:.15;
                 EntryPoint.Require(check.Score>=checkMinScore&&check.Score>=check.Second*1.2,L.T("앞/중간/뒤 검증 중 공통 소리를 확신할 수 없습니다. 무음·반복음·잡음 구간을 제외하고 다시 실행하세요."));
                 // check.Lag is counted from bPosition, so the margin is added back. For lag 2.0,
-                // requested 0.3 and check.Lag 602, the result is 2.0−0.3+0.301 = 2.001.
-                checkLags[i]=lag-requested+check.Lag/(double)Rate;
-                EntryPoint.Require(Math.Abs(checkLags[i]-lag)<Math.Min(.25,requested),L.T("검증 시간차가 초기 결과와 다릅니다. 드리프트 또는 잘못된 대응 구간일 수 있습니다."));
+                // margin 0.3 and check.Lag 602, the result is 2.0−0.3+0.301 = 2.001.
+                checkLags[i]=lag-margin+check.Lag/(double)Rate;
+                EntryPoint.Require(Math.Abs(checkLags[i]-lag)<Math.Min(.25,margin),L.T("검증 시간차가 초기 결과와 다릅니다. 드리프트 또는 잘못된 대응 구간일 수 있습니다."));
             }
             double minLag=Math.Min(checkLags[0],Math.Min(checkLags[1],checkLags[2])),maxCheckLag=Math.Max(checkLags[0],Math.Max(checkLags[1],checkLags[2]));
             // The three lags may spread by at most one frame, for example 33.3 ms at 30 fps. The
@@ -187,7 +187,7 @@ public static class SyncEngine {
         int n=data.Length/2; bool tail=Math.Abs(localStart+duration-source.Length)<=.001; double deficit=duration-n/(double)Rate;
         // A shortfall of up to 50 ms is accepted anywhere. At the tail it may reach min(0.25 s,
         // 10%) if at least 1000 samples arrived, so 9.8 s of a requested 10 s passes.
-        bool allowedTail=tail&&deficit<=Math.Min(.25,duration*.1)&&!(n<1000);
+        bool allowedTail=tail&&deficit<=Math.Min(.25,duration*.1)&&n>=1000;
         EntryPoint.Require(n>0&&(deficit<=.05||allowedTail),L.T("오디오 추출 길이가 요청보다 짧습니다. 파일이나 구간을 확인하세요.")+"\nRequested: "+duration.ToString("F6",System.Globalization.CultureInfo.InvariantCulture)+" s; decoded: "+(n/(double)Rate).ToString("F6",System.Globalization.CultureInfo.InvariantCulture)+" s; source offset: "+(source.Offset+localStart).ToString("F6",System.Globalization.CultureInfo.InvariantCulture));
         // Samples are scaled to [−1,1) and the mean is subtracted, and the energy of the centred
         // signal is summed.
@@ -221,7 +221,8 @@ public static class SyncMath {
     /// (aStart−lag) is snapped to the nearest frame with halves rounded away from zero. For aStart
     /// 0, lag 0.51 and 30 fps, −15.3 frames becomes −15, which is −0.5 s.
     /// </summary>
-    public static double TargetStart(double aStart,double lag,double fps)=>Math.Round((aStart-lag)*fps,MidpointRounding.AwayFromZero)/fps;        // normalized cross-correlation, robust when the end of the clip has silence
+    public static double TargetStart(double aStart,double lag,double fps)=>Math.Round((aStart-lag)*fps,MidpointRounding.AwayFromZero)/fps;
+    // normalized cross-correlation, robust when the end of the clip has silence
     public static Correlation Find(double[] a,double[] b,int maxLag,int minOverlap,System.ComponentModel.BackgroundWorker? worker){
         // Padding to a power of two of at least a+b−1 keeps the circular correlation free of
         // wrap-around: 3000+5000−1 = 7999 pads to 8192.
